@@ -1509,7 +1509,7 @@ public class Player : StateMachineBehaviour
 
     public void ExitToMenu()
     {
-
+        SpawnMenu();
     }
 
     public float m_fStartWorld = 0;
