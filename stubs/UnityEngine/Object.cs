@@ -77,9 +77,11 @@ namespace UnityEngine
             foreach (Object o in FindObjectsOfType(typeof(GameObject)))
             {
                 GameObject go = (GameObject)o;
+                if (go.name != names[0])
+                    continue;
                 for (int n = 1; go != null && n < names.Length; n++)
                     go = go.transform.Find(names[n]);
-                if (go != null && go.active && ((GameObject)o).name == names[0])
+                if (go != null && go.active)
                     return go;
             }
             return null;
