@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: time, input, screen and PlayerPrefs. The program that runs the
 // frames sets time and input before each frame.
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -58,8 +59,8 @@ namespace UnityEngine
                 {
                     s_Values = new Dictionary<string, string>();
                     if (File.Exists(s_Path))
-                        foreach (string line in File.ReadAllLines(s_Path))
-                            s_Values[line.Split('\t')[0]] = line.Split('\t')[1];
+                        foreach (string[] pair in Array.ConvertAll(File.ReadAllLines(s_Path), line => line.Split('\t')))
+                            s_Values[pair[0]] = pair[1];
                 }
                 return s_Values;
             }
