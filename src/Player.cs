@@ -83,7 +83,7 @@ public class Player : StateMachineBehaviour
     private int m_LayerMask = 0;
     private GameObject m_LastObjCollide = null;
 
-    private bool m_IsOnGrond = false;
+    private bool m_IsOnGround = false;
 
     private bool m_bWantJump = false;
     private float m_fWantJumpTime = 0;
@@ -173,7 +173,7 @@ public class Player : StateMachineBehaviour
 
 		m_IsRed = true; 
 		m_SpawnFrame = 0;
-		m_IsOnGrond = false;
+		m_IsOnGround = false;
 		m_fBreakJumpTime = 0.0f;
 		m_fBreakColorTime = 0.0f;
 		m_bWantJump = false;
@@ -207,7 +207,7 @@ public class Player : StateMachineBehaviour
         // grounded flag set by the gravity pass.
         if (_bCheckGround)
         {
-            m_IsOnGrond = false;
+            m_IsOnGround = false;
         }
         if (fLength > 0)
         {
@@ -222,7 +222,7 @@ public class Player : StateMachineBehaviour
                 // grazing side contacts during a gravity move don't count as landing.
                 if (_bCheckGround && Vector3.Dot(hInfo.normal, vNormalizeMove) < -0.1f)
                 {
-                    m_IsOnGrond = true;
+                    m_IsOnGround = true;
                 }
                 return hInfo.collider.gameObject.layer;
             }
@@ -593,7 +593,7 @@ public class Player : StateMachineBehaviour
         || ( m_Game.GetSideControl() == true && Input.GetKeyDown(KeyCode.LeftControl) == true ) )
         && m_fBreakJumpTime <= 0)
         {
-            if (m_IsOnGrond == true)
+            if (m_IsOnGround == true)
             {
                 if (m_LastBounce != m_SpawnFrame)
                 {
@@ -650,7 +650,7 @@ public class Player : StateMachineBehaviour
                     {
                         if (mJumpBreaked == false && m_fBreakJumpTime <= 0)
                         {
-                            if (m_IsOnGrond == true)
+                            if (m_IsOnGround == true)
                             {
                                 if (m_LastBounce != m_SpawnFrame)
                                 {
@@ -690,7 +690,7 @@ public class Player : StateMachineBehaviour
     {
         // Compare grounded state before and after the move to detect landing and take-off edges;
         // mbStartRun forces the first frame to pick an animation.
-        bool bWasOnGround = m_IsOnGrond;
+        bool bWasOnGround = m_IsOnGround;
         UpdateMove();
 
         m_fWantJumpTime += Time.deltaTime;
@@ -700,7 +700,7 @@ public class Player : StateMachineBehaviour
             m_bWantJump = false;
         }
 
-        if (m_IsOnGrond && m_bWantJump)
+        if (m_IsOnGround && m_bWantJump)
         {
             m_bWantJump = false;
             if (m_LastBounce != m_SpawnFrame)
@@ -710,10 +710,10 @@ public class Player : StateMachineBehaviour
             }
         }
 
-        if (mbStartRun || bWasOnGround != m_IsOnGrond)
+        if (mbStartRun || bWasOnGround != m_IsOnGround)
         {
             mbStartRun = false;
-            if (m_IsOnGrond == true)
+            if (m_IsOnGround == true)
                 PlayLandAnim();
             else
                 PlayAirAnim();
