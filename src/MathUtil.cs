@@ -29,7 +29,7 @@ public static class MathUtil
     /// Steps toward the target by a speed proportional to the distance, at least _fMinSpeed, and
     /// lands on the target itself once the step reaches it.
     /// </summary>
-    public static float ProportinalInterpoaltion(float _fCurrent, float _fTarget, float _fDeltaTime, float _fSpeed, float _fMinSpeed)
+    public static float ProportionalInterpolation(float _fCurrent, float _fTarget, float _fDeltaTime, float _fSpeed, float _fMinSpeed)
     {
         float fDistance = Mathf.Abs(_fTarget - _fCurrent);
         return Step(_fCurrent, _fTarget, Mathf.Max(fDistance * _fSpeed, _fMinSpeed) * _fDeltaTime);
@@ -39,7 +39,7 @@ public static class MathUtil
     /// Steps toward the target at _fSpeed per second and lands on the target itself once the step
     /// reaches it.
     /// </summary>
-    public static float LineraInterpoaltion(float _fCurrent, float _fTarget, float _fSpeed, float _fDeltaTime)
+    public static float LinearInterpolation(float _fCurrent, float _fTarget, float _fSpeed, float _fDeltaTime)
     {
         return Step(_fCurrent, _fTarget, _fSpeed * _fDeltaTime);
     }

@@ -286,11 +286,11 @@ public class Player : StateMachineBehaviour
         // so the pull can keep up with the level's spin.
         if (m_ReturnProportional)
         {
-            m_LastX = MathUtil.ProportinalInterpoaltion(m_LastX, 0, fDeltaTime, (m_ReturnSpeed + m_SpeedBonus)/180.0f * Mathf.PI + fRotateWorld, m_ReturnMinSpeed/180.0f * Mathf.PI + fRotateWorld);
+            m_LastX = MathUtil.ProportionalInterpolation(m_LastX, 0, fDeltaTime, (m_ReturnSpeed + m_SpeedBonus)/180.0f * Mathf.PI + fRotateWorld, m_ReturnMinSpeed/180.0f * Mathf.PI + fRotateWorld);
         }
         else
         {
-            m_LastX = MathUtil.LineraInterpoaltion(m_LastX, 0, ((m_ReturnSpeed + m_SpeedBonus) / 180.0f * Mathf.PI + fRotateWorld), fDeltaTime);
+            m_LastX = MathUtil.LinearInterpolation(m_LastX, 0, ((m_ReturnSpeed + m_SpeedBonus) / 180.0f * Mathf.PI + fRotateWorld), fDeltaTime);
         }
 
         Vector3 vNewPosition = MathUtil.Rotate(vDirX, m_LastX);
@@ -1046,7 +1046,7 @@ public class Player : StateMachineBehaviour
 
     private void UpdateTeleport()
     {
-        m_Level.Position = MathUtil.ProportinalInterpoaltion(m_Level.Position, m_TargetPosX, Time.deltaTime, 5, 20);
+        m_Level.Position = MathUtil.ProportionalInterpolation(m_Level.Position, m_TargetPosX, Time.deltaTime, 5, 20);
         float fCoef = 1.0f - Mathf.Clamp01(Mathf.Abs(m_Level.Position - m_TargetPosX) / 360.0f);
         m_MusicSource.pitch = 0.9f * fCoef + 0.1f;
 
@@ -1289,12 +1289,12 @@ public class Player : StateMachineBehaviour
     {
         if (_bBoost == true)
         {
-            m_SpeedBonus = MathUtil.LineraInterpoaltion(m_SpeedBonus, m_MaxBoostSpeed, m_AccelBoostSpeed, Time.deltaTime);
+            m_SpeedBonus = MathUtil.LinearInterpolation(m_SpeedBonus, m_MaxBoostSpeed, m_AccelBoostSpeed, Time.deltaTime);
         }
         else
         {
             // The boost decays toward zero, with 0.25 as the minimum decay speed.
-            m_SpeedBonus = MathUtil.ProportinalInterpoaltion(m_SpeedBonus, 0, Time.deltaTime, m_BreakBoostSpeed, 0.25f);
+            m_SpeedBonus = MathUtil.ProportionalInterpolation(m_SpeedBonus, 0, Time.deltaTime, m_BreakBoostSpeed, 0.25f);
         }
 
         if (m_GravityProportionalToSpeed == true)

@@ -13,11 +13,11 @@ public class RuleTests
     [Fact]
     public void InterpolationsStepTowardTheTargetAndLandOnIt()
     {
-        Assert.Equal(5.0f, MathUtil.ProportinalInterpoaltion(10, 0, 0.1f, 1, 50), 4);
-        Assert.Equal(3.0f, MathUtil.ProportinalInterpoaltion(1, 5, 0.5f, 1, 0), 4);
-        Assert.Equal(0.0f, MathUtil.ProportinalInterpoaltion(0.5f, 0, 0.1f, 1, 20));
-        Assert.Equal(2.0f, MathUtil.LineraInterpoaltion(0, 10, 4, 0.5f), 4);
-        Assert.Equal(10.0f, MathUtil.LineraInterpoaltion(9, 10, 4, 0.5f));
+        Assert.Equal(5.0f, MathUtil.ProportionalInterpolation(10, 0, 0.1f, 1, 50), 4);
+        Assert.Equal(3.0f, MathUtil.ProportionalInterpolation(1, 5, 0.5f, 1, 0), 4);
+        Assert.Equal(0.0f, MathUtil.ProportionalInterpolation(0.5f, 0, 0.1f, 1, 20));
+        Assert.Equal(2.0f, MathUtil.LinearInterpolation(0, 10, 4, 0.5f), 4);
+        Assert.Equal(10.0f, MathUtil.LinearInterpolation(9, 10, 4, 0.5f));
     }
 
     [Fact]
