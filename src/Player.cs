@@ -635,18 +635,18 @@ public class Player : StateMachineBehaviour
             {
                 if( mTouch.phase == TouchPhase.Began )
                 {
-                    bool mCondition1;
+                    bool bJumpSide;
 
                     if( m_Game.GetSideControl() == false )
                     {
-                        mCondition1 = mTouch.position.x / Screen.width < 0.5f;
+                        bJumpSide = mTouch.position.x / Screen.width < 0.5f;
                     }
                     else
                     {
-                        mCondition1 = mTouch.position.x / Screen.width > 0.5f;
+                        bJumpSide = mTouch.position.x / Screen.width > 0.5f;
                     }
 
-                    if( mCondition1 == true )
+                    if( bJumpSide == true )
                     {
                         if (mJumpBreaked == false && m_fBreakJumpTime <= 0)
                         {
@@ -734,7 +734,7 @@ public class Player : StateMachineBehaviour
 
     private void PlayLandAnim()
     {
-        bool b = false;
+        bool bRewound = false;
         // Rewinds all animation states to time zero and samples once, only when something actually
         // moved.
         foreach (AnimationState iter in PlayerAnim.animation)
@@ -742,10 +742,10 @@ public class Player : StateMachineBehaviour
             if (iter.time != 0)
             {
                 iter.time = 0;
-                b = true;
+                bRewound = true;
             }
         }
-        if (b == true)
+        if (bRewound == true)
             PlayerAnim.animation.Sample();
 
         if (m_NegGravity == true)
@@ -1248,18 +1248,18 @@ public class Player : StateMachineBehaviour
             {
                 if( mTouch.phase == TouchPhase.Began )
                 {
-                    bool mCondition1;
+                    bool bSwapSide;
 
                     if( m_Game.GetSideControl() == false )
                     {
-                        mCondition1 = mTouch.position.x / Screen.width >= 0.5f;
+                        bSwapSide = mTouch.position.x / Screen.width >= 0.5f;
                     }
                     else
                     {
-                        mCondition1 = mTouch.position.x / Screen.width < 0.5f;
+                        bSwapSide = mTouch.position.x / Screen.width < 0.5f;
                     }
 
-                    if( mCondition1 == true )
+                    if( bSwapSide == true )
                     {
                         SwapColor();
                     }
