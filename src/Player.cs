@@ -1083,8 +1083,7 @@ public class Player : StateMachineBehaviour
 		if( SFXSource != null && SFXEndLevel != null )
 			SFXSource.PlayOneShot(SFXEndLevel);
         
-        string mCurrentLevelID;
-        mCurrentLevelID = "Level " + m_Level.CurrentLevel.ToString();
+        string mCurrentLevelID = "Level " + m_Level.CurrentLevel.ToString();
 
         if( PlayerPrefs.HasKey( mCurrentLevelID + " BestScore") == true 
         && PlayerPrefs.HasKey( mCurrentLevelID + " Current" ) == true
@@ -1097,11 +1096,11 @@ public class Player : StateMachineBehaviour
 
             bool mModifPref = false;
 
-            float mCollectablesUI = (float)mHadCollectables;
-            float mCollectableStageCount = (float)m_Level.GetCollectableCount();
+            float mCollectablesUI = mHadCollectables;
+            float mCollectableStageCount = m_Level.GetCollectableCount();
             float mMaxScore = 1.0f;
 
-            float mRawScore = (float)mFinalScore *  mMaxScore;
+            float mRawScore = mFinalScore * mMaxScore;
             float mCollectableScore = Mathf.Round( Mathf.Clamp01( mCollectablesUI / mCollectableStageCount ) * 100.0f ) / 100.0f * m_Game.End_TotalBonusValue;
 
             float mTotalScore = mRawScore + mCollectableScore;
