@@ -1019,7 +1019,7 @@ public class Player : StateMachineBehaviour
     /// </summary>
     void HitTeleport()
     {
-        EnvInfo vEnv = m_LastObjCollide.GetComponent(typeof(EnvInfo)) as EnvInfo;
+        EnvInfo vEnv = m_LastObjCollide.GetComponent<EnvInfo>();
         if (vEnv == null)
             return;
         Environment TEnv = m_Level.FindTeleportOut(vEnv.IDDestination);
